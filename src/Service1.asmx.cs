@@ -22,7 +22,7 @@ namespace EVisaService
         public MySqlDataAdapter dataAdapter;
         public DataSet dataSet = new DataSet();
 
-        public string connectstr = "User Id=evisa;password=;server=dbhost.example;charset=cp1251;database=evisa";
+        public string connectstr = System.Web.Configuration.WebConfigurationManager.AppSettings["connectstr"];
 
         [WebMethod]
         public DataSet FetchData(string Query)

@@ -1,0 +1,7 @@
+CREATE DATABASE evisa;
+CREATE USER 'evisa'@'localhost' IDENTIFIED BY '';
+GRANT ALL ON evisa.* TO 'evisa'@'localhost';
+USE evisa;
+CREATE TABLE anketa (id INT PRIMARY KEY, barcode VARCHAR(50), status INT DEFAULT 0, operator VARCHAR(50));
+CREATE TABLE users (id INT AUTO_INCREMENT PRIMARY KEY, name VARCHAR(100), consul VARCHAR(100), password VARCHAR(100), login VARCHAR(50), IsAdmin INT DEFAULT 0, LastVisit VARCHAR(50));
+CREATE TABLE ruxsat (id INT AUTO_INCREMENT PRIMARY KEY, barcode VARCHAR(50));

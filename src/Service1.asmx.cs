@@ -126,9 +126,13 @@ namespace EVisaService
             var updater = new MySqlCommandBuilder(adapter);
 
             var ds1 = new DataSet();
-            adapter.Fill(ds1);
-            ds1 = ds;
-            adapter.Update(ds1);
+            try
+            {
+                adapter.Fill(ds1);
+                ds1 = ds;
+                adapter.Update(ds1);
+            }
+            finally { connection.Close(); }
         }
 
         [WebMethod]
@@ -142,9 +146,13 @@ namespace EVisaService
             var updater = new MySqlCommandBuilder(adapter);
 
             var ds1 = new DataSet();
-            adapter.Fill(ds1);
-            ds1 = ds;
-            adapter.Update(ds1.Tables[0]);
+            try
+            {
+                adapter.Fill(ds1);
+                ds1 = ds;
+                adapter.Update(ds1.Tables[0]);
+            }
+            finally { connection.Close(); }
 
         }
 
@@ -157,7 +165,8 @@ namespace EVisaService
             mycommand.CommandText = sql;
             mycommand.Parameters.AddWithValue("barcode", bk);
             connection.Open();
-            mycommand.ExecuteNonQuery();
+            try { mycommand.ExecuteNonQuery(); }
+            finally { connection.Close(); }
 
         }
 

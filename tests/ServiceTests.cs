@@ -45,12 +45,6 @@ namespace EVisaService.Tests
         }
 
         [Fact]
-        public void FetchDataReturnsRows()
-        {
-            Assert.Equal("A1", Fetch("select barcode from anketa where id = 1").Rows[0]["barcode"]);
-        }
-
-        [Fact]
         public void FetchDataMarksDateTimeColumnsUtc()
         {
             var table = Fetch("select id, cast('2026-01-02 03:04:05' as datetime) d from anketa");

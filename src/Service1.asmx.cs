@@ -51,7 +51,6 @@ namespace EVisaService
             String sql;
             try
             {
-                n = 0;
                 connection = new MySqlConnection(connectstr);
                
                 for (int i = 1; i <= dlina; i++)

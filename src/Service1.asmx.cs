@@ -128,8 +128,7 @@ namespace EVisaService
             try
             {
                 adapter.Fill(ds1);
-                ds1 = ds;
-                adapter.Update(ds1);
+                adapter.Update(ds);
             }
             finally { connection.Close(); }
         }
@@ -148,8 +147,7 @@ namespace EVisaService
             try
             {
                 adapter.Fill(ds1);
-                ds1 = ds;
-                adapter.Update(ds1.Tables[0]);
+                adapter.Update(ds.Tables[0]);
             }
             finally { connection.Close(); }
 

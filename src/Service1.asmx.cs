@@ -167,10 +167,10 @@ namespace EVisaService
 
         }
 
-        private DataSet SetUtcDateTime(DataTable sr)        //Дата в формате UTC
+        private DataSet SetUtcDateTime(DataTable source)        //Дата в формате UTC
         {
             var result = new DataSet { Locale = CultureInfo.InvariantCulture };
-            var dst = sr.Clone();    // doesn't require locking since table isn't yet on result
+            var dst = source.Clone();    // doesn't require locking since table isn't yet on result
             bool modifiedSchema = false;
             foreach (DataColumn column in dst.Columns)
                 if (column.DataType == typeof(DateTime))
@@ -180,12 +180,12 @@ namespace EVisaService
                 }
             if (modifiedSchema)
             {
-                foreach (DataRow row in sr.Rows)
+                foreach (DataRow row in source.Rows)
                     dst.ImportRow(row);
                 result.Tables.Add(dst);
             }
             else
-                result.Tables.Add(sr.Copy());
+                result.Tables.Add(source.Copy());
             return result;
         }
 
